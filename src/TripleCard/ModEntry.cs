@@ -106,16 +106,15 @@ internal static class TripleCardManager
                 // returned.
                 await Task.Yield();
 
-                // Loops until no triple remains, since one fusion or its reward card can complete
-                // another triple.
+                // Loops until no triple remains or a fusion fails, since one fusion or its reward
+                // card can complete another triple.
                 while (true)
                 {
                     var triple = FindTriple(player, preferredEntry);
                     // The preference applies to the first pass only.
                     preferredEntry = null;
 
-                    if (triple == null) break;
-                    await FuseTripleAsync(player, triple);
+                    if (triple == null || !await FuseTripleAsync(player, triple)) break;
                 }
             }
             catch (System.Exception ex)
@@ -186,11 +185,12 @@ internal static class TripleCardManager
         return !string.IsNullOrWhiteSpace(card.Id.Entry);
     }
 
-    private static async Task FuseTripleAsync(Player player, TripleCandidate triple)
+    private static async Task<bool> FuseTripleAsync(Player player, TripleCandidate triple)
     {
-        // Created before anything is removed, so a missing model leaves the deck unchanged.
+        // Created before anything is removed, so a missing model leaves the deck unchanged and
+        // ends the scan.
         var fusedCard = CreateRegisteredCard(triple.Entry, player);
-        if (fusedCard == null) return;
+        if (fusedCard == null) return false;
 
         fusedCard.BaseReplayCount = triple.FusedReplayCount;
         fusedCard.CurrentUpgradeLevel = System.Math.Max(fusedCard.CurrentUpgradeLevel, triple.FusedUpgradeLevel);
@@ -211,8 +211,8 @@ internal static class TripleCardManager
             if (!addResult.success)
             {
                 ModEntry.Logger.Error($"CardPileCmd failed to add fused TripleCard result '{fusedCard.Id.Entry}'.");
-                // The three cards are already gone here and no reward is given.
-                return;
+                // The three cards are already gone here, no reward is given and the scan ends.
+                return false;
             }
 
             // Refresh failures are only logged; the fusion itself stands.
@@ -235,6 +235,7 @@ internal static class TripleCardManager
 
         // Runs after IsProcessing is cleared and sets it again for its own add.
         await AwardNextRarityCardAsync(player, triple);
+        return true;
     }
 
     private static async Task AwardNextRarityCardAsync(Player player, TripleCandidate triple)
