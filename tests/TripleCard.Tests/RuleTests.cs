@@ -59,7 +59,10 @@ public class RuleTests
         {
             CardPileCmd.Add(new CardModel("GHOST", CardRarity.Common, pool, CardType.Skill) { Owner = game.Player }, PileType.Deck);
         }
+        // Blocks on purpose: an await here would resume on the MainLoop that this thread drains.
+#pragma warning disable xUnit1031
         Assert.True(Task.Run(game.Loop.RunUntilIdle).Wait(5000), "the scan never ended");
+#pragma warning restore xUnit1031
         Assert.Equal(["GHOST r0 u0", "GHOST r0 u0", "GHOST r0 u0"], game.Deck);
     }
 
