@@ -106,8 +106,8 @@ internal static class TripleCardManager
                 // returned.
                 await Task.Yield();
 
-                // Loops until no triple remains or a fusion fails, since one fusion or its reward
-                // card can complete another triple.
+                // Loops until no triple remains or a card model is missing, since one fusion or
+                // its reward card can complete another triple.
                 while (true)
                 {
                     var triple = FindTriple(player, preferredEntry);
@@ -211,8 +211,8 @@ internal static class TripleCardManager
             if (!addResult.success)
             {
                 ModEntry.Logger.Error($"CardPileCmd failed to add fused TripleCard result '{fusedCard.Id.Entry}'.");
-                // The three cards are already gone here, no reward is given and the scan ends.
-                return false;
+                // The three cards are already gone here and no reward is given.
+                return true;
             }
 
             // Refresh failures are only logged; the fusion itself stands.
