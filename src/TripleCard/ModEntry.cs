@@ -286,15 +286,15 @@ internal static class TripleCardManager
             .Where(IsEligibleRewardOption)
             .ToList();
 
-        var fallback = sameRarityInPool.Count > 0
+        var options = sameRarityInPool.Count > 0
             ? sameRarityInPool
             : ModelDb.AllCards
                 .Where(c => c.Rarity == rarity)
                 .Where(IsEligibleRewardOption)
                 .ToList();
 
-        if (fallback.Count == 0) return null;
-        return fallback.OrderBy(c => c.Id.Entry, System.StringComparer.Ordinal).First();
+        if (options.Count == 0) return null;
+        return options.OrderBy(c => c.Id.Entry, System.StringComparer.Ordinal).First();
     }
 
     private static bool IsEligibleRewardOption(CardModel card)
